@@ -75,7 +75,7 @@ namespace ExcelAutocomplete
         public static string get_local_ip_address() {
             string localIP;
             using (Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, 0)) {
-                socket.Connect("10.0.2.4", 65530);
+                socket.Connect(Properties.Settings.Default.routeProbeAddress, 65530);
                 IPEndPoint endPoint = socket.LocalEndPoint as IPEndPoint;
                 localIP = endPoint.Address.ToString();
                 socket.Close();

@@ -713,6 +713,7 @@ End Sub");
             // directory.
             System.IO.File.Delete("register.lic");
             Properties.Settings.Default.licenseActivated = false;
+            Properties.Settings.Default.Save();
         }
 
         private void helpButton_Click(object sender, RibbonControlEventArgs e)
