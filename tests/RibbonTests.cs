@@ -181,6 +181,15 @@ namespace ExcelAutocomplete.Tests
             Assert.IsFalse(Properties.Settings.Default.licenseActivated);
         }
 
+        // Help hands the support address to the shell; Mono here finds xdg-open but never runs it,
+        // so the shell answers that it can't find the file, which the host shows and goes on.
+        [Test]
+        public void Help_HandsTheSupportAddressToTheShell()
+        {
+            var error = Assert.Throws<System.ComponentModel.Win32Exception>(() => Click(ribbon.helpButton));
+            Assert.AreEqual("Cannot find the specified file", error.Message);
+        }
+
         [Test]
         public void Tutorial_OpensTheTutorialDialog()
         {
