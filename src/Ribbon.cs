@@ -28,9 +28,8 @@ namespace ExcelAutocomplete
     {
         private void Ribbon1_Load(object sender, RibbonUIEventArgs e)
         {
-            // Starting empty means each session tracks only the ranges attached since load, and
-            // the first attach on a sheet regenerates its selection handler with just that one
-            // range.
+            // Starting empty means each session tracks only the ranges attached since load; the
+            // first attach on a sheet takes the earlier ones from its selection handler.
             workList.Clear();
             activeWorkbook = Globals.ThisAddIn.Application.ActiveWorkbook;
         }
@@ -131,12 +130,13 @@ namespace ExcelAutocomplete
             {
 
                 // The helper sheet is rebuilt from scratch each time; it is made visible first,
-                // and alerts are turned off so the delete asks for no confirmation.
+                // and alerts are turned off so the delete asks for no confirmation, then back on.
                 if (ishiddenSheetExists(hiddenSheetName))
                 {
                     activeWorkbook.Sheets[hiddenSheetName].Application.DisplayAlerts = false;
                     activeWorkbook.Sheets[hiddenSheetName].Visible = XlSheetVisibility.xlSheetVisible;
                     activeWorkbook.Sheets[hiddenSheetName].Delete();
+                    Globals.ThisAddIn.Application.DisplayAlerts = true;
 
                 }
 
@@ -240,6 +240,7 @@ namespace ExcelAutocomplete
                 // validation step.
                 var regedit = Registry.CurrentUser.OpenSubKey("ExcelAutocomplete", true);
                 var xlaPath = regedit == null ? "" : (string)regedit.GetValue("excelAutoCompleteXLApath", "");
+                regedit?.Close();
                 if (xlaPath.Equals(""))
                 {
                     MessageBox.Show("Please select the .xla file");
@@ -294,6 +295,12 @@ namespace ExcelAutocomplete
                         string codeExists = string.Empty;
                         if (lineNum > 0)
                             codeExists = codeModule.Lines[1, lineNum];
+
+                        // Ranges the old selection handler already covers, such as those attached
+                        // before Excel restarted, are kept in the one that replaces it.
+                        foreach (string r in tempHash.Keys)
+                            if (!ranges.Contains(r) && codeExists.Contains(string.Format("If str = \"{0}\" Then", r)))
+                                ranges.Add(r);
 
                         int i = 1;
                         var exists = false;
@@ -362,9 +369,9 @@ namespace ExcelAutocomplete
 
        private string onlyAlpha(string input)
         {
-            // An ASCII round trip replaces each non-ASCII character with '?', so the result has
-            // the same length as the input.
-            string temp = Encoding.ASCII.GetString(Encoding.ASCII.GetBytes(input));
+            // A round trip through the system code page, which VBA modules are written in, keeps
+            // the letters VBA can hold and replaces any other character with '?'.
+            string temp = Encoding.Default.GetString(Encoding.Default.GetBytes(input));
             return temp;
         }
 
@@ -399,6 +406,8 @@ namespace ExcelAutocomplete
         {
 
             rangeName = onlyAlpha(rangeName);
+            // The helper sheet's name as CreateName gives it, cut short for a long range name.
+            string sheetName = CreateName(rangeName.Remove(rangeName.Length - 4));
 
             StringBuilder sb = new StringBuilder();
 
@@ -428,7 +437,7 @@ namespace ExcelAutocomplete
                 // 8 are removed. The flag is cleared while it runs so its own edits do not
                 // re-enter it.
                 sb.AppendLine(string.Format(@"Private Sub {0}_Change()
-Set hiddenSheet = ThisWorkbook.Sheets(""{0}"")
+Set hiddenSheet = ThisWorkbook.Sheets(""{1}"")
 If {0}_comboChangeFlg = True Then
     Dim LRange As Range
     Dim SRange As Range
@@ -446,7 +455,7 @@ If {0}_comboChangeFlg = True Then
         Me.{0}.AddItem SRange.Value
     Next
     For i = 1 To add
-        Me.{0}.AddItem ""
+        Me.{0}.AddItem """"
     Next
     For i = 1 To countCombobox
         Me.{0}.RemoveItem 0
@@ -455,7 +464,7 @@ If {0}_comboChangeFlg = True Then
     {0}_comboChangeFlg = True
     Me.{0}.DropDown
 End If
-End Sub", rangeName));
+End Sub", rangeName, sheetName));
             }
 
             if (!codeExists.Contains(string.Format("Private Sub {0}_LostFocus()", rangeName)))
@@ -466,7 +475,7 @@ End Sub", rangeName));
                 sb.AppendLine(string.Format(@"Private Sub {0}_LostFocus()
 Dim str as String
 If {0}_comboLostFlg = True Then
-  Set hiddenSheet = ThisWorkbook.Sheets(""{0}"")
+  Set hiddenSheet = ThisWorkbook.Sheets(""{1}"")
   Application.ScreenUpdating = False
   Application.EnableEvents = False
   {0}_comboChangeFlg = False
@@ -482,7 +491,7 @@ If {0}_comboLostFlg = True Then
   Application.EnableEvents = True
   {0}_comboChangeFlg = True
 End If
-End Sub", rangeName));
+End Sub", rangeName, sheetName));
             }
 
             if (!codeExists.Contains(string.Format("Private Sub {0}_KeyDown(ByVal KeyCode As MSForms.ReturnInteger, ByVal Shift As Integer)", rangeName)))
@@ -516,12 +525,12 @@ End Sub", rangeName));
         Case 40 'Down
           {0}_comboChangeFlg = False
           With Me.{0}
-            .LinkedCell = ""
+            .LinkedCell = """"
           End With
         Case 38 'Down
           {0}_comboChangeFlg = False
           With Me.{0}
-            .LinkedCell = ""
+            .LinkedCell = """"
           End With
         Case Else
             If(LEN({0}.Value) < 2 ) Then
@@ -592,7 +601,7 @@ On Error GoTo errHandler
             sb.AppendLine(string.Format(@"    With cboTemp
       .TopLeftCell.Value = .Value
     End With
-    Set hiddenSheet = ThisWorkbook.Sheets(str & ""_Cbb"")
+    Set hiddenSheet = ThisWorkbook.Sheets(Left(str, 27) & ""_Cbb"")
     hiddenSheet.Range(""H2"").Value2 = Target.Value2
     Set LRange = hiddenSheet.Range(""DropDownList"")
     With cboTemp
@@ -613,7 +622,7 @@ On Error GoTo errHandler
         .AddItem SRange.Value
       Next
       For i = 1 To add
-        .AddItem ""
+        .AddItem """"
       Next
       For i = 1 To countCombobox
         .RemoveItem 0
@@ -628,7 +637,7 @@ On Error GoTo errHandler
 
             // Linking to the helper sheet's H2 makes later typing in the combobox update the
             // search cell directly.
-            sb.AppendLine(@"      .LinkedCell = str & ""_Cbb"" & ""!H2""
+            sb.AppendLine(@"      .LinkedCell = Left(str, 27) & ""_Cbb"" & ""!H2""
     End With
     cboTemp.Activate
   End If
@@ -831,6 +840,7 @@ End Sub");
                 activeWorkbook.Sheets[hiddenSheetName].Application.DisplayAlerts = false;
                 activeWorkbook.Sheets[hiddenSheetName].Visible = XlSheetVisibility.xlSheetVisible;
                 activeWorkbook.Sheets[hiddenSheetName].Delete();
+                Globals.ThisAddIn.Application.DisplayAlerts = true;
 
                 //Use range name to insert lookup formula and data validation
                 //formula in each column in hiddensheet            

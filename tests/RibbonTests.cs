@@ -101,11 +101,33 @@ namespace ExcelAutocomplete.Tests
             StringAssert.Contains("str = \"Colours\"", Module);
             Assert.Less(Module.IndexOf("Public Colours_Cbb_comboChangeFlg"), Module.IndexOf("Private Sub"));
             Assert.AreEqual(new[] { "Fruits_Cbb", "Colours_Cbb" }, sheet.Comboboxes);
+            Assert.IsTrue(app.DisplayAlerts);
+            CollectionAssert.IsEmpty(Module.Split('\n').Where(line => line.Count(c => c == '"') % 2 == 1));
             CollectionAssert.IsEmpty(seen.Where(s => s.Contains("error")));
         }
 
+        // The helper sheet keeps a non-ASCII name whole and cuts a long one to 27 characters, as
+        // the generated code's Sheets(...) lookups and Left(str, 27) expect.
         [Test]
-        public void Load_StartsANewSessionWhoseHandlerCoversOnlyLaterRanges()
+        public void Attach_NamesTheHelperSheetAsTheCodeLooksItUp()
+        {
+            Registry.CurrentUser.CreateSubKey("ExcelAutocomplete").SetValue("excelAutoCompleteXLApath", xla);
+            app.Selection = sheet.Range["C2"];
+            foreach (var name in new[] { "Früchte", "FruitsAndVegetablesOfTheSeason" })
+            {
+                Define(name, "A", 2);
+                Click(ribbon.selectButton, $"1={name}; OK");
+                var helper = app.ActiveWorkbook.Sheets[name.Substring(0, Math.Min(name.Length, 27)) + "_Cbb"];
+                Assert.AreEqual(Excel.XlSheetVisibility.xlSheetHidden, helper.Visible);
+                StringAssert.Contains($"Private Sub {name}_Cbb_Change()", Module);
+            }
+            StringAssert.Contains("Set hiddenSheet = ThisWorkbook.Sheets(Left(str, 27) & \"_Cbb\")", Module);
+            CollectionAssert.IsEmpty(Regex.Matches(Module, "Sheets\\(\"([^\"]+)\"\\)").Cast<Match>()
+                .Where(m => app.ActiveWorkbook.Worksheets.All(s => s.Name != m.Groups[1].Value)));
+        }
+
+        [Test]
+        public void Load_StartsANewSessionWhoseHandlerKeepsTheSheetsEarlierRanges()
         {
             Registry.CurrentUser.CreateSubKey("ExcelAutocomplete").SetValue("excelAutoCompleteXLApath", xla);
             Define("Fruits", "A", 2);
@@ -115,7 +137,7 @@ namespace ExcelAutocomplete.Tests
             ribbon.PerformLoad();
             Click(ribbon.selectButton, "1=Colours; OK");
 
-            StringAssert.DoesNotContain("str = \"Fruits\"", Module);
+            StringAssert.Contains("str = \"Fruits\"", Module);
             StringAssert.Contains("str = \"Colours\"", Module);
         }
 
