@@ -348,7 +348,7 @@ namespace ExcelAutocomplete
 
                         // codeExists has been re-read after any deletion, so the duplicate checks
                         // only see code that remains in the module.
-                        string newCode = InsertCodeNotDuplicate(codeExists, rangeName + "_Cbb", ranges);
+                        string newCode = InsertCodeNotDuplicate(codeExists, rangeName + "_Cbb", ranges, hiddenSheetName);
                         component.CodeModule.AddFromString(newCode);                      
                         break;
                     }
@@ -401,13 +401,13 @@ namespace ExcelAutocomplete
         /// sheet. Declarations and the three control handlers are emitted only when their exact
         /// text is absent, so repeated runs add nothing twice. The selection handler is always
         /// emitted because the caller deletes the old one first.
+        /// sheetName is the helper sheet, as CreateName named it, that the Change and LostFocus
+        /// handlers read.
         /// </summary>
-        private string InsertCodeNotDuplicate(string codeExists, string rangeName, List<string> ranges)
+        private string InsertCodeNotDuplicate(string codeExists, string rangeName, List<string> ranges, string sheetName)
         {
 
             rangeName = onlyAlpha(rangeName);
-            // The helper sheet's name as CreateName gives it, cut short for a long range name.
-            string sheetName = CreateName(rangeName.Remove(rangeName.Length - 4));
 
             StringBuilder sb = new StringBuilder();
 
