@@ -71,9 +71,7 @@ namespace ExcelAutocomplete {
             return ws.Range[$"${column}${(row + 1).ToString()}"];
         }
         public Excel.Range GetRange(int row, int column) {
-            Excel.Range range = ws.Cells[row + 1, column];
-
-            return (Excel.Range)range;
+            return ws.Cells[row + 1, column];
         }
 
         public string GetAddress(Excel.Range range) {
@@ -110,7 +108,7 @@ namespace ExcelAutocomplete {
         }
 
         public int FindRight(int row, int column, string text = null, string alternateText = null) {
-            Excel.Range rng = ws.Range[ws.Cells[row, column + 1], ws.Cells[row, column + 100]] as Excel.Range;
+            Excel.Range rng = ws.Range[ws.Cells[row, column + 1], ws.Cells[row, column + 100]];
             Excel.Range found = null;
             if (text != null) {
                 found = rng.Find(text, Type.Missing, Excel.XlFindLookIn.xlValues, Excel.XlLookAt.xlPart, Excel.XlSearchOrder.xlByRows, Excel.XlSearchDirection.xlNext, false, false, System.Reflection.Missing.Value);
@@ -132,7 +130,7 @@ namespace ExcelAutocomplete {
         }
 
         public int FindLeft(int row, int column, string text = null, string alternateText = null) {
-            Excel.Range rng = ws.Range[ws.Cells[row, 1], ws.Cells[row, column]] as Excel.Range;
+            Excel.Range rng = ws.Range[ws.Cells[row, 1], ws.Cells[row, column]];
             Excel.Range found = null;
             if (text != null) {
 
