@@ -371,15 +371,13 @@ namespace ExcelAutocomplete
         {
             // A round trip through the system code page, which VBA modules are written in, keeps
             // the letters VBA can hold and replaces any other character with '?'.
-            string temp = Encoding.Default.GetString(Encoding.Default.GetBytes(input));
-            return temp;
+            return Encoding.Default.GetString(Encoding.Default.GetBytes(input));
         }
 
         private string CreateName(string rangeName)
         {
             string str = onlyAlpha(rangeName);
-            int strLength = str.Length;
-            if (strLength > 27)
+            if (str.Length > 27)
             {
                 // Keeps the helper sheet name within Excel's 31-character sheet name limit: a
                 // 30-character name keeps its first 27 characters plus _Cbb.
@@ -925,9 +923,8 @@ End Sub");
             {
                 // The chosen path is saved under the current user's registry key, where
                 // selectButton_Click reads it.
-                string regdir = openDialog.FileName;
                 var regkey = Registry.CurrentUser.CreateSubKey("ExcelAutocomplete", true);
-                regkey.SetValue("excelAutoCompleteXLApath", regdir);
+                regkey.SetValue("excelAutoCompleteXLApath", openDialog.FileName);
                 regkey.Close();
             }
         }
