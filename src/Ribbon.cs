@@ -203,13 +203,13 @@ namespace ExcelAutocomplete
                     // The name spans D2 down to the row holding the last match, using MAX of
                     // column C, so with two matches it covers D2:D3. It is scoped to the helper
                     // sheet, which is why CheckRange skips names ending in !DropDownList.
-                    string strr = string.Format("={0}!$D$2:INDEX({0}!$D$2:$D${1},MAX({0}!$C$2:$C${1}),1)", hiddenSheetName, dataCount.ToString());
-                    hiddenSheet.Names.Add("DropDownList", strr);
+                    string refersTo = string.Format("={0}!$D$2:INDEX({0}!$D$2:$D${1},MAX({0}!$C$2:$C${1}),1)", hiddenSheetName, dataCount.ToString());
+                    hiddenSheet.Names.Add("DropDownList", refersTo);
                 }
                 catch(Exception)
                 {
-                    string strr = string.Format("={0}!$D$2:INDEX({0}!$D$2:$D${1};MAX({0}!$C$2:$C${1});1)", hiddenSheetName, dataCount.ToString());
-                    hiddenSheet.Names.Add("DropDownList", strr);
+                    string refersTo = string.Format("={0}!$D$2:INDEX({0}!$D$2:$D${1};MAX({0}!$C$2:$C${1});1)", hiddenSheetName, dataCount.ToString());
+                    hiddenSheet.Names.Add("DropDownList", refersTo);
                 }
                 ExcelActiveSheet.Activate();
                 // add combobox code directly to sheet code
@@ -894,14 +894,14 @@ End Sub");
                 {
                     // The DropDownList name is recreated on the new sheet because the old one went
                     // away with the deleted sheet.
-                    string strr = string.Format("={0}!$D$2:INDEX({0}!$D$2:$D${1},MAX({0}!$C$2:$C${1}),1)", hiddenSheetName, dataCount.ToString());
-                    hiddenSheet.Names.Add("DropDownList", strr);
+                    string refersTo = string.Format("={0}!$D$2:INDEX({0}!$D$2:$D${1},MAX({0}!$C$2:$C${1}),1)", hiddenSheetName, dataCount.ToString());
+                    hiddenSheet.Names.Add("DropDownList", refersTo);
                 }
                 catch (Exception ex)
                 {
                     System.Diagnostics.Debug.WriteLine(ex.Message);
-                    string strr = string.Format("={0}!$D$2:INDEX({0}!$D$2:$D${1};MAX({0}!$C$2:$C${1});1)", hiddenSheetName, dataCount.ToString());
-                    hiddenSheet.Names.Add("DropDownList", strr);
+                    string refersTo = string.Format("={0}!$D$2:INDEX({0}!$D$2:$D${1};MAX({0}!$C$2:$C${1});1)", hiddenSheetName, dataCount.ToString());
+                    hiddenSheet.Names.Add("DropDownList", refersTo);
                 }
                 ExcelActiveSheet.Activate();
 
