@@ -12,7 +12,7 @@ namespace ExcelAutocomplete.Tests
     using NUnit.Framework;
     using Excel = Microsoft.Office.Interop.Excel;
 
-    // Each job is clicked on the Ribbon as ThisAddIn loads it; the dialogs it opens are answered
+    // Each button is clicked on the Ribbon as ThisAddIn loads it; the dialogs it opens are answered
     // in turn from answers, and what each showed is kept in seen.
     [TestFixture, Apartment(ApartmentState.STA)]
     public class RibbonTests
