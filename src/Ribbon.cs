@@ -635,7 +635,7 @@ On Error GoTo errHandler
 
             // Linking to the helper sheet's H2 makes later typing in the combobox update the
             // search cell directly.
-            sb.AppendLine(@"      .LinkedCell = Left(str, 27) & ""_Cbb"" & ""!H2""
+            sb.AppendLine(@"      .LinkedCell = hiddenSheet.Name & ""!H2""
     End With
     cboTemp.Activate
   End If
